@@ -43,6 +43,7 @@ namespace ZenvoVan.Tests
             Assert.Contains(H("Info (nemăsurat automat)"), html);
             foreach (string q in Verificator.Intrebari["Familie"].Concat(Verificator.Intrebari["Backup"]))
                 Assert.Contains(H(q), html);
+            File.Delete(cale);
         }
 
         [Theory]

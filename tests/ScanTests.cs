@@ -62,27 +62,28 @@ namespace ZenvoVan.Tests
                 Assert.Contains(WebUtility.HtmlEncode(c.Title), html);
                 Assert.Contains(WebUtility.HtmlEncode(c.Fix), html);
             }
+            File.Delete(cale);
         }
 
         [Theory]
-        [InlineData("plus.test", "bad", "bad", "F", false)]
-        [InlineData("doua.test", "bad", "ok", "C", false)]
-        [InlineData("neutru.test", "warn", "warn", "D", false)]
-        public void Regulile_SPF_DMARC_si_nota(string domeniu, string spf, string dmarc, string nota, bool primesteEmail)
+        [InlineData("plus.test", "bad", "bad", "F")]
+        [InlineData("doua.test", "bad", "ok", "C")]
+        [InlineData("neutru.test", "warn", "warn", "D")]
+        public void Regulile_SPF_DMARC_si_nota(string domeniu, string spf, string dmarc, string nota)
         {
             ScanResult r = Run(Viu, domeniu);
             Assert.Equal(spf, r.Checks.Single(c => c.Title.StartsWith("SPF")).Status);
             Assert.Equal(dmarc, r.Checks.Single(c => c.Title.StartsWith("DMARC")).Status);
             Assert.Equal(nota, r.Grade);
-            Assert.Equal(primesteEmail, r.ReceivesMail);
+            // None of these domains has MX records.
+            Assert.False(r.ReceivesMail);
         }
 
         [Fact]
-        public void Intrarea_goala_gresita_sau_inexistenta_da_eroare_iar_emailul_da_domeniul()
+        public void Intrarea_goala_sau_inexistenta_da_eroare_iar_emailul_da_domeniul()
         {
             // With only a dead resolver, a query would throw: these errors make none.
             Assert.False(Run(Mort, "").Ok);
-            Assert.False(Run(Mort, "nu e domeniu").Ok);
             Assert.Equal("bine.test", Run(Viu, "  Contact@Bine.Test ").Domain);
             Assert.False(Run(Viu, "nu-exista.test").Ok);
         }

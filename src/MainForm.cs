@@ -354,7 +354,8 @@ namespace ZenvoVan {
       lblScan.ForeColor = Text1;
       lblScan.Text = "Verific domeniul… Te rog așteaptă (10–20 de secunde).";
       ScanResult r;
-      try { r = await Task.Run(() => Scanner.Run(txtDomeniu.Text)); }
+      string domeniu = txtDomeniu.Text;
+      try { r = await Task.Run(() => Scanner.Run(domeniu)); }
       catch { r = new ScanResult { Error = "Nu am putut face verificarea acum. Mai încearcă o dată." }; }
       // The button is re-enabled before the result is checked, so the early return on error still
       // leaves it usable.

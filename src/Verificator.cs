@@ -300,12 +300,12 @@ namespace ZenvoVan
 
             Safe("Rețea", "Protocol vechi SMBv1", () =>
             {
-                object služ = RegVal(@"SYSTEM\CurrentControlSet\Services\mrxsmb10", "Start");
+                object clientSmb1 = RegVal(@"SYSTEM\CurrentControlSet\Services\mrxsmb10", "Start");
                 object smb1 = RegVal(@"SYSTEM\CurrentControlSet\Services\LanmanServer\Parameters", "SMB1");
                 // Either signal alone marks SMBv1 active: a client driver start type other than 4
                 // (disabled), or an SMB1 server value other than 0. Missing values count as
                 // inactive.
-                bool activ = (služ is int && (int)služ != 4) || (smb1 is int && (int)smb1 != 0);
+                bool activ = (clientSmb1 is int && (int)clientSmb1 != 4) || (smb1 is int && (int)smb1 != 0);
                 if (activ)
                     Add("Rețea", "Protocol vechi SMBv1", Stare.RISC,
                         "Protocolul vechi de partajare SMBv1 este PORNIT. Prin el s-a răspândit ransomware-ul WannaCry. Recomandat oprit.");
@@ -408,7 +408,7 @@ namespace ZenvoVan
             Safe("Dispozitive", "Criptare disc (BitLocker)", () =>
             {
                 string sys = Environment.GetEnvironmentVariable("SystemDrive") ?? "C:";
-                string etat = null; // "on", "off", "progress", "suspended"
+                string stareDisc = null; // "on", "off", "progress", "suspended"
                 if (EsteAdmin)
                 {
                     try
@@ -425,18 +425,18 @@ namespace ZenvoVan
                             uint cv = Convert.ToUInt32(v["ConversionStatus"]);
                             // ProtectionStatus is checked first, so a volume with status 1 reads
                             // "on" whatever its ConversionStatus says.
-                            if (pr == 1) etat = "on";
-                            else if (cv == 2) etat = "progress";
-                            else if (cv == 1) etat = "suspended";
-                            else etat = "off";
+                            if (pr == 1) stareDisc = "on";
+                            else if (cv == 2) stareDisc = "progress";
+                            else if (cv == 1) stareDisc = "suspended";
+                            else stareDisc = "off";
                         }
                     }
                     catch { }
                 }
                 // The Shell property is the fallback when the process is not elevated or the WMI
-                // read gives nothing. Values outside 1–6 leave etat null, which lands in the
+                // read gives nothing. Values outside 1–6 leave stareDisc null, which lands in the
                 // default branch.
-                if (etat == null)
+                if (stareDisc == null)
                 {
                     dynamic sh = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application", true));
                     object val = sh.NameSpace(sys + "\\").Self.ExtendedProperty("System.Volume.BitLockerProtection");
@@ -444,15 +444,15 @@ namespace ZenvoVan
                     {
                         switch (Convert.ToInt32(val))
                         {
-                            case 1: case 6: etat = "on"; break;   // Protected / HardwareProtected (ON)
-                            case 2: case 4: etat = "off"; break;
-                            case 3: etat = "progress"; break;
-                            case 5: etat = "suspended"; break;
+                            case 1: case 6: stareDisc = "on"; break;   // Protected / HardwareProtected (ON)
+                            case 2: case 4: stareDisc = "off"; break;
+                            case 3: stareDisc = "progress"; break;
+                            case 5: stareDisc = "suspended"; break;
                         }
                     }
                 }
 
-                switch (etat)
+                switch (stareDisc)
                 {
                     case "on":
                         Add("Dispozitive", "Criptare disc (BitLocker)", Stare.OK, "Discul " + sys + " este criptat.");
@@ -564,16 +564,16 @@ namespace ZenvoVan
             {
                 // The built-in administrator is found by the SID suffix -500, so a renamed account
                 // is still found.
-                ManagementObject buil = Wmi("root\\cimv2", "SELECT Name, SID, Disabled FROM Win32_UserAccount WHERE LocalAccount=True")
+                ManagementObject incorporat = Wmi("root\\cimv2", "SELECT Name, SID, Disabled FROM Win32_UserAccount WHERE LocalAccount=True")
                     .FirstOrDefault(u => Convert.ToString(u["SID"]).EndsWith("-500"));
                 // Running as the built-in account (RID 500) is checked first and reported whatever
                 // its Disabled flag says.
                 if ((WindowsIdentity.GetCurrent().User != null ? WindowsIdentity.GetCurrent().User.Value : "").EndsWith("-500"))
                     Add("Utilizatori", "Contul Administrator încorporat", Stare.RISC,
                         "Lucrezi chiar cu contul Administrator încorporat al Windows. E primul cont încercat de atacatori și nu cere confirmare (UAC) la modificări. Recomandat: cont personal standard, iar contul Administrator dezactivat.");
-                else if (buil != null && !(bool)buil["Disabled"])
+                else if (incorporat != null && !(bool)incorporat["Disabled"])
                     Add("Utilizatori", "Contul Administrator încorporat", Stare.RISC,
-                        string.Format("Contul Administrator încorporat („{0}”) este ACTIV. E primul cont încercat de atacatori. Recomandat dezactivat.", buil["Name"]));
+                        string.Format("Contul Administrator încorporat („{0}”) este ACTIV. E primul cont încercat de atacatori. Recomandat dezactivat.", incorporat["Name"]));
                 else Add("Utilizatori", "Contul Administrator încorporat", Stare.OK, "Contul Administrator încorporat este dezactivat.");
             });
 
@@ -655,21 +655,21 @@ namespace ZenvoVan
             return ok;
         }
 
-        private void FiltrareDns(string S)
+        private void FiltrareDns(string strat)
         {
-            Safe(S, "Blocarea site-urilor periculoase", () =>
+            Safe(strat, "Blocarea site-urilor periculoase", () =>
             {
-                IPAddress[] bun, ciuta;
+                IPAddress[] bun, periculos;
                 // A known-good name is resolved first so that having no internet is not mistaken
                 // for a filtering resolver.
                 if (!Rezolva("www.microsoft.com", out bun))
-                { Add(S, "Blocarea site-urilor periculoase", Stare.INFO, "Nu am putut testa (fără conexiune la internet).", false); return; }
+                { Add(strat, "Blocarea site-urilor periculoase", Stare.INFO, "Nu am putut testa (fără conexiune la internet).", false); return; }
                 // The test name counts as blocked if it fails to resolve, times out, or resolves
                 // to 0.0.0.0.
-                bool blocat = !Rezolva("malware.testcategory.com", out ciuta) ||
-                              ciuta.Any(x => x.Equals(IPAddress.Any));
-                if (blocat) Add(S, "Blocarea site-urilor periculoase", Stare.OK, "Rețeaua blochează site-urile periculoase de test (filtru DNS activ).");
-                else Add(S, "Blocarea site-urilor periculoase", Stare.ATENTIE, "Rețeaua nu pare să blocheze site-urile periculoase. „Nedetectat” nu înseamnă neapărat „neprotejat”; o variantă simplă este un filtru DNS setat pe router (de exemplu 1.1.1.3).");
+                bool blocat = !Rezolva("malware.testcategory.com", out periculos) ||
+                              periculos.Any(x => x.Equals(IPAddress.Any));
+                if (blocat) Add(strat, "Blocarea site-urilor periculoase", Stare.OK, "Rețeaua blochează site-urile periculoase de test (filtru DNS activ).");
+                else Add(strat, "Blocarea site-urilor periculoase", Stare.ATENTIE, "Rețeaua nu pare să blocheze site-urile periculoase. „Nedetectat” nu înseamnă neapărat „neprotejat”; o variantă simplă este un filtru DNS setat pe router (de exemplu 1.1.1.3).");
             });
         }
     }

@@ -16,7 +16,7 @@ namespace ZenvoVan {
     // Paleta: fundal alb, text #1B2733, accent turcoaz.
     static readonly Color Negru = Color.Black;
     static readonly Color Text1 = Color.FromArgb(27, 39, 51);
-    static readonly Color Turc  = Color.FromArgb(23, 162, 184);
+    static readonly Color Turcoaz = Color.FromArgb(23, 162, 184);
     static readonly Color Gri   = Color.FromArgb(87, 96, 106);
     static readonly Color Verde = Color.FromArgb(26, 127, 55);
     static readonly Color Galben= Color.FromArgb(154, 103, 0);
@@ -36,7 +36,7 @@ namespace ZenvoVan {
     TabControl tabs;
     Panel paginaAcord, paginaProgres;
     CheckBox chkAcord;
-    Button btnStart, btnRaport, btnOferta, btnInchide;
+    Button btnStart, btnRaport, btnOferta, btnDinNou;
     Label lblPas, lblRezumat;
     ProgressBar bara;
     /// <summary>
@@ -205,13 +205,13 @@ namespace ZenvoVan {
       btnRaport.Click += (s, e) => { if (caleRaport != null) Deschide(caleRaport); };
       btnOferta = Buton("Calculează oferta", Color.White, Text1, 180);
       btnOferta.Click += (s, e) => Deschide("https://oferta.scutdigital.example");
-      btnInchide = Buton("Verifică din nou", Color.White, Text1, 160);
-      btnInchide.Click += (s, e) => {
+      btnDinNou = Buton("Verifică din nou", Color.White, Text1, 160);
+      btnDinNou.Click += (s, e) => {
         // Unchecking consent goes through CheckedChanged and disables the start button again. A
         // new run therefore needs fresh consent.
         paginaProgres.Visible = false; paginaAcord.Visible = true; chkAcord.Checked = false;
       };
-      foreach (Button b in new[] { btnRaport, btnOferta, btnInchide }) {
+      foreach (Button b in new[] { btnRaport, btnOferta, btnDinNou }) {
         b.Visible = false; b.Margin = new Padding(0, 0, 10, 0); fp.Controls.Add(b);
       }
       col.Controls.Add(fp);
@@ -226,7 +226,7 @@ namespace ZenvoVan {
       // Everything the previous run changed is reset here, so running the check again starts from
       // a clean screen.
       lblRezumat.Visible = false; lblRezumat.ForeColor = Text1;
-      foreach (Button b in new[] { btnRaport, btnOferta, btnInchide }) b.Visible = false;
+      foreach (Button b in new[] { btnRaport, btnOferta, btnDinNou }) b.Visible = false;
       bara.Value = 0;
       for (int i = 0; i < stareStrat.Length; i++) {
         stareStrat[i].Text = "în așteptare"; stareStrat[i].ForeColor = Gri;
@@ -241,7 +241,7 @@ namespace ZenvoVan {
           int k = i;
           UI(delegate() {
             lblPas.Text = "[" + (k + 1) + "/" + n + "] " + TextPas[k] + " Te rog așteaptă.";
-            stareStrat[k].Text = "se verifică…"; stareStrat[k].ForeColor = Turc;
+            stareStrat[k].Text = "se verifică…"; stareStrat[k].ForeColor = Turcoaz;
           });
           ver.RuleazaStrat(k);
           int rs, at, ok;
@@ -286,7 +286,7 @@ namespace ZenvoVan {
           "\nNu am putut salva raportul: " + eroare;   // motivul real, nu o scuză generică
         lblRezumat.ForeColor = Rosu;
       }
-      btnOferta.Visible = btnInchide.Visible = true;
+      btnOferta.Visible = btnDinNou.Visible = true;
     }
 
     // ---------------------------------------------------------------- email și domeniu
@@ -466,11 +466,11 @@ namespace ZenvoVan {
       l.LinkClicked += (s, e) => Deschide(url);
       return l;
     }
-    static Button Buton(string text, Color fundal, Color text2, int w) {
+    static Button Buton(string text, Color fundal, Color culoareText, int w) {
       Button b = new Button();
       b.Text = text; b.Width = w; b.Height = 40;
       b.FlatStyle = FlatStyle.Flat;
-      b.BackColor = fundal; b.ForeColor = text2;
+      b.BackColor = fundal; b.ForeColor = culoareText;
       b.Font = new Font("Segoe UI Semibold", 10F);
       b.Cursor = Cursors.Hand; b.UseVisualStyleBackColor = false;
       // Chenar gri pentru butoanele deschise la culoare, aceeași culoare ca fundalul pentru celelalte.
